@@ -34,9 +34,10 @@ namespace ArduinoUpdater
         
         byte[] FirmwareBytes = new byte[0];
 
-        public string Github_Tool_Version = "https://updates.example/firmware-tool/Version.txt";
-        public string Github_Arduino_Version = "https://updates.example/burner-sketch/Burner.ino";
-        public string Github_Tool_Download = "https://updates.example/firmware-tool/FirmwareUpdater.exe";
+        static string UpdateServer { get { return Environment.GetEnvironmentVariable("UPDATE_SERVER") ?? "https://updates.example/"; } }
+        public string Github_Tool_Version = UpdateServer + "firmware-tool/Version.txt";
+        public string Github_Arduino_Version = UpdateServer + "burner-sketch/Burner.ino";
+        public string Github_Tool_Download = UpdateServer + "firmware-tool/FirmwareUpdater.exe";
 
         public Form1()
         {
