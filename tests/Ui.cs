@@ -60,22 +60,23 @@ namespace ArduinoUpdater.Tests
             }
         }
 
-        // Answers the dialogs the next click opens, in order: the button to press and, for a file dialog, the file.
-        public static void Answer(params string[] buttonsAndFiles)
+        // Answers the dialogs that the next click opens, in order: a button's text, or "button=file" for a file dialog.
+        public static void Answer(params string[] steps)
         {
-            Queue<string> steps = new Queue<string>(buttonsAndFiles);
+            Queue<string> answers = new Queue<string>(steps);
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 200 };
             timer.Tick += (s, e) =>
             {
                 Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => !(f is Form1));
                 List<Control> controls = dialog == null ? new List<Control>() : All(dialog).ToList();
-                Button button = controls.OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == steps.Peek());
+                string[] answer = answers.Peek().Split('=');
+                Button button = controls.OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == answer[0]);
                 if (button == null)
                     return;
-                steps.Dequeue();
-                if (steps.Count > 0 && steps.Peek().Contains("/"))
-                    controls.OfType<ComboBox>().First().Text = steps.Dequeue();
-                if (steps.Count == 0)
+                if (answer.Length > 1)
+                    controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = answer[1];
+                answers.Dequeue();
+                if (answers.Count == 0)
                     timer.Dispose();
                 button.PerformClick();
             };
