@@ -12,13 +12,14 @@ namespace ArduinoUpdater.Tests
         const string Port = "/dev/ttyUSB42";
         readonly string firmwares = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
         Process board;
+        Process server;
         Form1 form;
 
-        void Connect(string boardArguments)
+        void Connect(string boardArguments, string updateServer = null)
         {
             File.Delete(Port);
-            board = Ui.Start("python3", "stubs/board.py " + Port + " " + boardArguments, Port);
-            form = Ui.Open();
+            board = Ui.Start("python3", "stubs/board.py " + Port + " " + boardArguments, () => File.Exists(Port));
+            form = Ui.Open(updateServer);
             form.FirmwareFolder = firmwares;
             ComboBox ports = Ui.Get<ComboBox>(form, "comboBox1");
             typeof(Control).GetMethod("OnMouseClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
@@ -32,6 +33,7 @@ namespace ArduinoUpdater.Tests
             form?.Close();
             if (!board.HasExited)
                 board.Kill();
+            server?.Kill();
             Directory.Delete(firmwares, true);
         }
 
@@ -139,6 +141,21 @@ namespace ArduinoUpdater.Tests
             Ui.Click(form, "button3");
 
             Assert.Contains("Error Upload Initialize Command#1 - 14%", Ui.Log(form));
+        }
+
+        [Theory]
+        [InlineData("2, 3", "BMBurner Firmware V2.3 is Updated")]
+        [InlineData("2, 4", "BMBurner Firmware V2.3 is OUTDATED")]
+        public void ConnectChecksTheBurnerFirmwareOnline(string versionLine, string logged)
+        {
+            Directory.CreateDirectory(firmwares + "/burner-sketch");
+            File.WriteAllText(firmwares + "/burner-sketch/Burner.ino", "const byte FirmwareVersionBytes[] = {\n" + versionLine + "\n};\n");
+            string url;
+            server = Ui.Serve(firmwares, out url);
+
+            Connect("", url);
+
+            Assert.Contains(logged, Ui.Log(form));
         }
     }
 }

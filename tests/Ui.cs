@@ -97,12 +97,31 @@ namespace ArduinoUpdater.Tests
             return port;
         }
 
-        // Runs a stand-in until disposed; ready once the file it makes exists.
-        public static Process Start(string file, string arguments, string ready)
+        // Starts a stand-in and waits until it is ready.
+        public static Process Start(string file, string arguments, Func<bool> ready)
         {
             Process process = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false, WorkingDirectory = Root });
-            Pump(() => File.Exists(ready));
+            Pump(ready);
             return process;
+        }
+
+        // Serves a folder over HTTP on 127.0.0.1, as the update server would.
+        public static Process Serve(string directory, out string url)
+        {
+            int port = FreePort();
+            url = "http://127.0.0.1:" + port + "/";
+            return Start("python3", "-m http.server --bind 127.0.0.1 " + port + " --directory " + directory, () =>
+            {
+                try
+                {
+                    new TcpClient("127.0.0.1", port).Close();
+                    return true;
+                }
+                catch (SocketException)
+                {
+                    return false;
+                }
+            });
         }
     }
 }
