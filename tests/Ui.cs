@@ -64,6 +64,8 @@ namespace ArduinoUpdater.Tests
         public static void Answer(params string[] steps)
         {
             Queue<string> answers = new Queue<string>(steps);
+            // A person's desktop folder exists: Mono's file dialog opens there when the program's folder is missing.
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 200 };
             timer.Tick += (s, e) =>
             {
