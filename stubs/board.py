@@ -21,13 +21,14 @@ SPEEDS = {getattr(termios, "B%d" % b): b for b in (4800, 9600, 38400, 57600, 115
 flash = bytearray(b"\xff" * 32768)
 address = 0
 
+SIZES = {ord(c): n for c, n in (("V", 2), ("F", 2), ("G", 2), ("0", 2), ("A", 3), ("B", 22), ("E", 7),
+                                 ("P", 2), ("u", 2), ("U", 4), ("t", 5), ("Q", 2))}
+
 def length(buf):
     """The length of the command at the start of buf, or None while it is incomplete."""
-    sizes = {ord("V"): 2, ord("F"): 2, ord("G"): 2, 0x30: 2, ord("A"): 3, ord("B"): 22, ord("E"): 7,
-             ord("P"): 2, ord("u"): 2, ord("U"): 4, ord("t"): 5, ord("Q"): 2}
     if buf[0] == ord("d"):
         return 5 + (buf[1] << 8 | buf[2]) if len(buf) >= 3 else None
-    return sizes.get(buf[0], 1)
+    return SIZES.get(buf[0], 1)
 
 def answer(cmd, baud):
     global address

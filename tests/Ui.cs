@@ -8,7 +8,6 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
-using ArduinoUpdater;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
