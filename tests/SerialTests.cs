@@ -33,6 +33,7 @@ namespace ArduinoUpdater.Tests
             form?.Close();
             if (!board.HasExited)
                 board.Kill();
+            File.Delete(Port);
             server?.Kill();
             Directory.Delete(firmwares, true);
         }
@@ -144,14 +145,19 @@ namespace ArduinoUpdater.Tests
         }
 
         [Theory]
-        [InlineData("2, 3", "BMBurner Firmware V2.3 is Updated")]
+        [InlineData(null, "BMBurner Firmware V2.3 is Updated")]
         [InlineData("2, 4", "BMBurner Firmware V2.3 is OUTDATED")]
-        public void ConnectChecksTheBurnerFirmwareOnline(string versionLine, string logged)
+        public void ConnectChecksTheBurnerFirmwareOnline(string otherVersionLine, string logged)
         {
-            Directory.CreateDirectory(firmwares + "/burner-sketch");
-            File.WriteAllText(firmwares + "/burner-sketch/Burner.ino", "const byte FirmwareVersionBytes[] = {\n" + versionLine + "\n};\n");
+            string served = "stubs/updates";
+            if (otherVersionLine != null)
+            {
+                served = firmwares;
+                Directory.CreateDirectory(firmwares + "/burner-sketch");
+                File.WriteAllText(firmwares + "/burner-sketch/Burner.ino", "const byte FirmwareVersionBytes[] = {\n" + otherVersionLine + "\n};\n");
+            }
             string url;
-            server = Ui.Serve(firmwares, out url);
+            server = Ui.Serve(served, out url);
 
             Connect("", url);
 
