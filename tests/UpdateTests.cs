@@ -11,6 +11,7 @@ namespace ArduinoUpdater.Tests
     {
         readonly string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
         readonly string program = typeof(Form1).Assembly.Location;
+        readonly string updatePath = Path.ChangeExtension(typeof(Form1).Assembly.Location, null) + "Update";
         Process server;
         Form1 form;
 
@@ -19,8 +20,8 @@ namespace ArduinoUpdater.Tests
             form?.Close();
             server?.Kill();
             Directory.Delete(folder, true);
-            File.Delete(Path.ChangeExtension(program, null) + "Update.exe");
-            File.Delete(Path.ChangeExtension(program, null) + "Update.bat");
+            File.Delete(updatePath + ".exe");
+            File.Delete(updatePath + ".bat");
         }
 
         [Fact]
@@ -45,7 +46,6 @@ namespace ArduinoUpdater.Tests
 
             form = Ui.Open(url);
 
-            string updatePath = Path.ChangeExtension(program, null) + "Update";
             Assert.Contains("Updating...", Ui.Log(form));
             Assert.Equal("new program", File.ReadAllText(updatePath + ".exe"));
             Assert.Contains("MOVE \"" + updatePath + ".exe\" \"" + program + "\"", File.ReadAllText(updatePath + ".bat"));
