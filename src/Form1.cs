@@ -133,7 +133,7 @@ namespace ArduinoUpdater
                 string loadedVersion = SerialFirmwareVersion[0].ToString() + "." + SerialFirmwareVersion[1].ToString();
 
                 //Compare Firmware Version
-                if (VersionInString != loadedVersion)
+                if (new Version(VersionInString) > new Version(loadedVersion))
                     LogThis("BMBurner Firmware V" + loadedVersion + " is OUTDATED" + Environment.NewLine + "Firmware V" + VersionInString + " is Out" + Environment.NewLine + "Visit the Download Page to Update it");
                 else
                     LogThis("BMBurner Firmware V" + loadedVersion + " is Updated");
@@ -512,6 +512,7 @@ namespace ArduinoUpdater
 
                     while (loop < 1 && loopfail < 3)
                     {
+                        ValidateData = true;
                         int NumberLeft = FirmwareBytes.Length - FirmwareCount;
                         if (NumberLeft > 128)
                             NumberLeft = 128;
@@ -906,7 +907,7 @@ namespace ArduinoUpdater
                 try
                 {
                     serial.Write(Bytes, 0, Bytes.Length);
-                }catch{ LogThis("Serial Error"); }
+                }catch (Exception ex) when (!(ex is TimeoutException)) { LogThis("Serial Error"); }
             }
             catch (TimeoutException)
             {
@@ -1019,7 +1020,7 @@ namespace ArduinoUpdater
                     SerialConnected = true;
                     StrobeDTR_RTS();
                 }
-                catch { }
+                catch (Exception ex) { LogThis("Serial Error: " + ex.Message); }
             }
         }
 
@@ -1111,7 +1112,7 @@ namespace ArduinoUpdater
                         button3.Enabled = false;
                     }
                 }
-                catch { }
+                catch (Exception ex) { LogThis("Serial Error: " + ex.Message); }
             }
         }
 
@@ -1237,7 +1238,8 @@ namespace ArduinoUpdater
                 ReconnectNewBaud();
 
                 //Send BMBurn.ino Firmware
-                UpdateArduino();
+                if (SerialConnected)
+                    UpdateArduino();
             }
         }
 
@@ -1272,7 +1274,7 @@ namespace ArduinoUpdater
                                 if (HexFile[a] == 0x47 && HexFile[a + 1] == 0x43 && HexFile[a + 2] == 0x43 && HexFile[a + 3] == 0x3A && HexFile[a + 4] == 0x20)
                                 {
                                     a = HexFile.Length;
-                                    LogThis("Hex Firmware is " + tHexCount.ToString() + "Bytes - " + tHexCount.ToString("X4") + " - Using " + (tHexCount * 100 / 32256).ToString("0.0") + "% of space");
+                                    LogThis("Hex Firmware is " + tHexCount.ToString() + "Bytes - " + tHexCount.ToString("X4") + " - Using " + (tHexCount * 100.0 / 32256).ToString("0.0") + "% of space");
                                 }
                                 else
                                 {

@@ -113,19 +113,21 @@ namespace ArduinoUpdater.Tests
             Assert.True(Ui.Get<Button>(form, "button3").Enabled);
         }
 
-        [Fact]
-        public void UpdateFirmwareUploadsVerifiesAndReconnects()
+        [Theory]
+        [InlineData("", 0)]
+        [InlineData("--glitch 2", 1)]
+        public void UpdateFirmwareUploadsVerifiesAndReconnects(string boardArguments, int misreads)
         {
             byte[] code = new byte[300];
             new Random(1).NextBytes(code);
             File.WriteAllBytes(Path.Combine(firmwares, "BMBurner_23_921600.bfw"), code);
-            Connect("");
+            Connect(boardArguments);
 
             Ui.Click(form, "button3");
 
             Assert.Contains("Passed Verify Firmware Data#2", Ui.Log(form));
             Assert.Contains("Firmware Uploaded!", Ui.Log(form));
-            Assert.DoesNotContain("Error", Ui.Log(form));
+            Assert.Equal(misreads, Ui.Log(form).Split(new[] { "Error" }, StringSplitOptions.None).Length - 1);
             Assert.True(form.SerialConnected);
             Assert.EndsWith("Detected!" + Environment.NewLine + "This BMBurner can be used with BMTune/ElraRen Products!" + Environment.NewLine
                 + "----------------------------" + Environment.NewLine, Ui.Log(form));
@@ -141,7 +143,8 @@ namespace ArduinoUpdater.Tests
 
             Ui.Click(form, "button3");
 
-            Assert.Contains("Error Upload Initialize Command#1 - 14%", Ui.Log(form));
+            Assert.Contains("Changing Baudrate to 115200" + Environment.NewLine + "Serial Error: ", Ui.Log(form));
+            Assert.DoesNotContain("Initiate Firmware Upload", Ui.Log(form));
         }
 
         [Theory]
