@@ -151,8 +151,8 @@ namespace ArduinoUpdater
                 LogThis("Initiate Firmware Upload");
                 LogThis("----------------------------");
 
-                byte[] buffer = new byte[2];
-                byte[] Bytes2 = new byte[2];
+                byte[] buffer;
+                byte[] Bytes2;
                 int loop = 0;
                 int loopfail = 0;
                 while (loop < 3 && loopfail < 3)
@@ -160,7 +160,6 @@ namespace ArduinoUpdater
                     //command 1
                     buffer = new byte[] { 0x30, 0x20 }; //0 Space
                     Write(buffer);
-                    Bytes2 = new byte[2];
                     Bytes2 = ReadBytes(2);
                     if (Bytes2[0] == 0x14 && Bytes2[1] == 0x10)
                         loop++;
@@ -180,7 +179,6 @@ namespace ArduinoUpdater
                         //command 2
                         buffer = new byte[] { 0x41, 0x81, 0x20 }; //A Space
                         Write(buffer);
-                        Bytes2 = new byte[3];
                         Bytes2 = ReadBytes(3);
                         if (Bytes2[0] == 0x14 && Bytes2[1] == 0x08 && Bytes2[2] == 0x10)
                             loop++;
@@ -200,7 +198,6 @@ namespace ArduinoUpdater
                             //command 3
                             buffer = new byte[] { 0x41, 0x82, 0x20 }; //A Space
                             Write(buffer);
-                            Bytes2 = new byte[3];
                             Bytes2 = ReadBytes(3);
                             if (Bytes2[0] == 0x14 && Bytes2[1] == 0x00 && Bytes2[2] == 0x10)
                                 loop++;
@@ -219,7 +216,6 @@ namespace ArduinoUpdater
                             {
                                 buffer = new byte[] { 0x42, 0x86, 0x00, 0x00, 0x01, 0x01, 0x01, 0x01, 0x03, 0xFF, 0xFF, 0xFF, 0xFF, 0x00, 0x80, 0x04, 0x00, 0x00, 0x00, 0x80, 0x00, 0x20 };
                                 Write(buffer);
-                                Bytes2 = new byte[2];
                                 Bytes2 = ReadBytes(2);
                                 if (Bytes2[0] == 0x14 && Bytes2[1] == 0x10)
                                     loop++;
@@ -239,7 +235,6 @@ namespace ArduinoUpdater
                                     //command 5
                                     buffer = new byte[] { 0x45, 0x05, 0x04, 0xD7, 0xC2, 0x00, 0x20 }; //E
                                     Write(buffer);
-                                    Bytes2 = new byte[2];
                                     Bytes2 = ReadBytes(2);
                                     if (Bytes2[0] == 0x14 && Bytes2[1] == 0x10)
                                         loop++;
@@ -259,7 +254,6 @@ namespace ArduinoUpdater
                                         //command 6
                                         buffer = new byte[] { 0x50, 0x20 }; //P Space
                                         Write(buffer);
-                                        Bytes2 = new byte[2];
                                         Bytes2 = ReadBytes(2);
                                         if (Bytes2[0] == 0x14 && Bytes2[1] == 0x10)
                                             loop++;
@@ -279,7 +273,6 @@ namespace ArduinoUpdater
                                             //command 7
                                             buffer = new byte[] { 0x75, 0x20 }; //u Space
                                             Write(buffer);
-                                            Bytes2 = new byte[5];
                                             Bytes2 = ReadBytes(5);
                                             if (Bytes2[0] == 0x14 && Bytes2[1] == 0x1E && Bytes2[2] == 0x95 && Bytes2[3] == 0x0F && Bytes2[4] == 0x10)
                                                 loop++;
@@ -340,8 +333,8 @@ namespace ArduinoUpdater
             LogThis("Uploading Firmware");
             LogThis("----------------------------");
 
-            byte[] buffer = new byte[2];
-            byte[] Bytes2 = new byte[2];
+            byte[] buffer;
+            byte[] Bytes2;
             byte[] uploadBytes = { 0x64, 0, 0x80, 0x46 };
 
             FirmwareBytes = File.ReadAllBytes(label2.Text);
@@ -373,7 +366,6 @@ namespace ArduinoUpdater
 
                     buffer = new byte[] { 0x55, New_Addr1, New_Addr2, 0x20 };
                     Write(buffer);
-                    Bytes2 = new byte[2];
                     Bytes2 = ReadBytes(2);
                     if (Bytes2[0] == 0x14 && Bytes2[1] == 0x10)
                         loop++;
@@ -411,7 +403,6 @@ namespace ArduinoUpdater
 
                         buffer[buffer.Length - 1] = 0x20;
                         Write(buffer);
-                        Bytes2 = new byte[2];
                         Bytes2 = ReadBytes(2);
                         if (Bytes2[0] == 0x14 && Bytes2[1] == 0x10)
                             loop++;
@@ -459,8 +450,8 @@ namespace ArduinoUpdater
             LogThis("Verifying Firmware");
             LogThis("----------------------------");
 
-            byte[] buffer = new byte[2];
-            byte[] Bytes2 = new byte[2];
+            byte[] buffer;
+            byte[] Bytes2;
 
             FirmwareBytes = File.ReadAllBytes(label2.Text);
 
@@ -493,7 +484,6 @@ namespace ArduinoUpdater
                     //address
                     buffer = new byte[] { 0x55, New_Addr1, New_Addr2, 0x20 };
                     Write(buffer);
-                    Bytes2 = new byte[2];
                     Bytes2 = ReadBytes(2);
                     if (Bytes2[0] == 0x14 && Bytes2[1] == 0x10)
                         loop++;
@@ -519,7 +509,6 @@ namespace ArduinoUpdater
 
                         buffer = new byte[] { 0x74, 0, 0x80, 0x46, 0x20 };
                         Write(buffer);
-                        Bytes2 = new byte[130];
                         Bytes2 = ReadBytes(130);
                         if (Bytes2[0] == 0x14)
                         {
@@ -600,8 +589,8 @@ namespace ArduinoUpdater
             LogThis("Ending Upload");
             LogThis("----------------------------");
 
-            byte[] buffer = new byte[2];
-            byte[] Bytes2 = new byte[2];
+            byte[] buffer;
+            byte[] Bytes2;
             int loop = 0;
             int loopfail = 0;
             while (loop < 1 && loopfail < 3)
@@ -609,7 +598,6 @@ namespace ArduinoUpdater
                 //command 9
                 buffer = new byte[] { 0x51, 0x20 }; //Q Space
                 Write(buffer);
-                Bytes2 = new byte[2];
                 Bytes2 = ReadBytes(2);
                 if (Bytes2[0] == 0x14 && Bytes2[1] == 0x10)
                     loop++;
@@ -639,8 +627,7 @@ namespace ArduinoUpdater
             buffer[0] = Convert.ToByte('V');
             buffer[1] = Convert.ToByte('V');
             Write(buffer);
-            byte[] Bits = new byte[3];
-            Bits = ReadBytes(3);
+            byte[] Bits = ReadBytes(3);
             if (Bits[0] == 0x05)
             {
                 SerialBoardVersion = Bits[1].ToString() + "." + Bits[2].ToString();
@@ -650,7 +637,6 @@ namespace ArduinoUpdater
                     buffer[0] = Convert.ToByte('F');
                     buffer[1] = Convert.ToByte('F');
                     Write(buffer);
-                    Bits = new byte[2];
                     Bits = ReadBytes(2);
                     if (Bits[0] < 50)
                     {
@@ -667,7 +653,6 @@ namespace ArduinoUpdater
                             buffer[0] = Convert.ToByte('G');
                             buffer[1] = Convert.ToByte('G');
                             Write(buffer);
-                            Bits = new byte[2];
                             Bits = ReadBytes(2);
                             SerialCustomVersion = Bits;
 
