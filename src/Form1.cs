@@ -345,7 +345,7 @@ namespace ArduinoUpdater
             bool UploadSuccess = false;
             bool UploadNotSuccess = false;
 
-            int FirmwareCountFailed = 0;
+            int PageNumber = 0;
 
             while (!UploadSuccess && !UploadNotSuccess)
             {
@@ -380,7 +380,7 @@ namespace ArduinoUpdater
                 {
                     loop = 0;
                     loopfail = 0;
-                    LogThis("Passed Upload Firmware Addr#" + FirmwareCountFailed.ToString() + " - " + (FirmwareCount * 100 / FirmwareBytes.Length).ToString("0") + "%");
+                    LogThis("Passed Upload Firmware Addr#" + PageNumber.ToString() + " - " + (FirmwareCount * 100 / FirmwareBytes.Length).ToString("0") + "%");
 
                     while (loop < 1 && loopfail < 3)
                     {
@@ -415,27 +415,27 @@ namespace ArduinoUpdater
 
                     if (loopfail < 3)
                     {
-                        LogThis("Passed Upload Firmware Data#" + FirmwareCountFailed.ToString() + " - " + (FirmwareCount * 100 / FirmwareBytes.Length).ToString("0") + "%");
+                        LogThis("Passed Upload Firmware Data#" + PageNumber.ToString() + " - " + (FirmwareCount * 100 / FirmwareBytes.Length).ToString("0") + "%");
                         Address1++;
                         if (Address1 > 3)
                         {
                             Address1 = 0;
                             Address2++;
                         }
-                        FirmwareCountFailed++;
+                        PageNumber++;
                         if ((FirmwareBytes.Length - FirmwareCount) <= 0)
                             UploadSuccess = true;
                     }
                     else
                     {
                         UploadNotSuccess = true;
-                        LogThis("Error Uploading Firmware Data#" + FirmwareCountFailed.ToString() + " - " + (FirmwareCount * 100 / FirmwareBytes.Length).ToString("0") + "%");
+                        LogThis("Error Uploading Firmware Data#" + PageNumber.ToString() + " - " + (FirmwareCount * 100 / FirmwareBytes.Length).ToString("0") + "%");
                     }
                 }
                 else
                 {
                     UploadNotSuccess = true;
-                    LogThis("Error Uploading Firmware Addr#" + FirmwareCountFailed.ToString() + " - " + (FirmwareCount * 100 / FirmwareBytes.Length).ToString("0") + "%");
+                    LogThis("Error Uploading Firmware Addr#" + PageNumber.ToString() + " - " + (FirmwareCount * 100 / FirmwareBytes.Length).ToString("0") + "%");
                 }
             }
 
@@ -461,7 +461,7 @@ namespace ArduinoUpdater
             bool VerifySuccess = false;
             bool VerifyNotSuccess = false;
 
-            int FirmwareCountFailed = 0;
+            int PageNumber = 0;
 
             while (!VerifySuccess && !VerifyNotSuccess)
             {
@@ -496,7 +496,7 @@ namespace ArduinoUpdater
 
                 if (loopfail < 3)
                 {
-                    LogThis("Passed Verify Firmware Addr#" + FirmwareCountFailed.ToString());
+                    LogThis("Passed Verify Firmware Addr#" + PageNumber.ToString());
                     loop = 0;
                     loopfail = 0;
 
@@ -546,9 +546,9 @@ namespace ArduinoUpdater
                     {
                         if (ValidateData)
                         {
-                            LogThis("Passed Verify Firmware Data#" + FirmwareCountFailed.ToString());
+                            LogThis("Passed Verify Firmware Data#" + PageNumber.ToString());
                             Address1++;
-                            FirmwareCountFailed++;
+                            PageNumber++;
                             if (Address1 > 3)
                             {
                                 Address1 = 0;
@@ -568,13 +568,13 @@ namespace ArduinoUpdater
                     else
                     {
                         VerifyNotSuccess = true;
-                        LogThis("Error Verify Firmware Data#" + FirmwareCountFailed.ToString());
+                        LogThis("Error Verify Firmware Data#" + PageNumber.ToString());
                     }
                 }
                 else
                 {
                     VerifyNotSuccess = true;
-                    LogThis("Error Verify Firmware Addr#" + FirmwareCountFailed.ToString());
+                    LogThis("Error Verify Firmware Addr#" + PageNumber.ToString());
                 }
             }
 
@@ -631,7 +631,7 @@ namespace ArduinoUpdater
             if (Bits[0] == 0x05)
             {
                 SerialBoardVersion = Bits[1].ToString() + "." + Bits[2].ToString();
-                byte tmpLatestTest = Bits[2];
+                byte BoardRevision = Bits[2];
                 try
                 {
                     buffer[0] = Convert.ToByte('F');
@@ -665,7 +665,7 @@ namespace ArduinoUpdater
                     else
                     {
                         SerialHardware = "Moates Burn2";
-                        SerialBoardVersion = Bits[0].ToString() + "." + Bits[1].ToString() + "." + ((char)tmpLatestTest).ToString();
+                        SerialBoardVersion = Bits[0].ToString() + "." + Bits[1].ToString() + "." + ((char)BoardRevision).ToString();
                     }
                 }catch { }
             }
